@@ -34,7 +34,8 @@ namespace Core
 		}
 
 		/// <summary>
-		/// Open page
+		/// Open page. The old page is stopped before the new one is shown, and the Opened event
+		/// fires only after the new page's OnStart.
 		/// </summary>
 		/// <param name="page">page</param>
 		public void Open(AlbumPage page)
@@ -49,7 +50,8 @@ namespace Core
 		private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			// The current page's OnClosed decides; false cancels the close, so Window_Closed and
-			// OnStop(true) do not run.
+			// OnStop(true) do not run. With no current page the result is false, so the close is
+			// cancelled.
 			bool closed = CurrentPage?.OnClosed() == true;
 			e.Cancel = !closed;
 		}
