@@ -4,7 +4,7 @@ using System.IO;
 using System.Diagnostics;
 using System.Net.NetworkInformation;
 using Utilities;
-using Utilities.Registry;
+using static Utilities.Registry;
 using Microsoft.Win32;
 
 namespace Core
@@ -18,9 +18,9 @@ namespace Core
             DownloadDir = downloadDir;   			
         }
 
-        public override HttpRequestMessage MakeRequest()
+        public override HttpRequestMessage MakeRequest(HttpMethod method)
         {
-            return new HttpRequestMessage(HttpMethod.Get, Url);
+            return new HttpRequestMessage(method, Url);
         }
 
         public override Stream GetStream(HttpResponseMessage res)

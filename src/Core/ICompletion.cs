@@ -1,10 +1,9 @@
 using System.Windows;
 using Utilities;
 using System.Net.Http;
-using Utilities.Registry;
+using static Utilities.Registry;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using Album;
 
 namespace Core
 {    
@@ -12,7 +11,7 @@ namespace Core
     {
         bool IsActive { get; }
 	      IWorkUnit Work { get; }
-        Page Page { get; }
+        AlbumPage Page { get; }
         void Initialize(Configuration config);
     }
 } // namespace Core

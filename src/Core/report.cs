@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System;
 
 using Utilities;
+using JSon = Utilities.JSon;
 
 namespace Core
 {

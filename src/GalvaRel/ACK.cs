@@ -1,5 +1,5 @@
 using Microsoft.Win32;
-using Utilities.Registry;
+using static Utilities.Registry;
 
 namespace GalvaRel
 {

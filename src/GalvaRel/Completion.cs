@@ -1,12 +1,13 @@
 using CydeTor;
 using Core;
+using Core.Installer;
 
 using System.IO;
 
 namespace GalvaRel {
 	internal class Completion: ICompletion {
 		public bool IsActive { get { return Page != null; } }
-		public Album.Page Page { get; set; }
+		public AlbumPage Page { get; set; }
 
 		public void Initialize(Utilities.Configuration config) {
 			Properties properties = new Properties(config);

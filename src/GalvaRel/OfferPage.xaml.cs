@@ -9,7 +9,7 @@ using InstallerCore;
 using Core;
 
 namespace GalvaRel {
-	public partial class OfferPage: Album.Page {
+	public partial class OfferPage: AlbumPage {
 		private readonly Configuration Config;
 		private readonly OfferSystem Sys;
 		private bool IsComplete;

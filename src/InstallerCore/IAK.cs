@@ -1,4 +1,4 @@
-using Utilities.Registry;
+using static Utilities.Registry;
 
 namespace InstallerCore
 {
