@@ -21,6 +21,8 @@ public class JobTests
 {
     static readonly byte[] MainExe = File.ReadAllBytes(typeof(Utils).Assembly.Location);
 
+    public JobTests() { Shared.Init(); }
+
     [Fact]
     public void Start_MergesCommandLineAndLoadsTexts()
     {
@@ -76,6 +78,7 @@ public class JobTests
             : TestServer.Answer(distr));
         using (server)
         {
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
             var config = Shared.Config("/dir.install=" + dir, "/ap=test-ap", "/opt.menu=0");
             config["urls.config"] = server.Url + "config";
             var progress = new List<double>();
@@ -102,7 +105,7 @@ public class JobTests
             using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\AlteTro"))
                 Assert.Equal("test-ap", key.GetValue("ap"));
             using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(Registry.Uninstall.Root + @"\AlteTro"))
-                Assert.Equal(Path.Combine(dir, "AlteTroUninstaller.exe"), key.GetValue("UninstallString"));
+                Assert.Equal("\"" + Path.Combine(dir, "AlteTroUninstaller.exe") + "\"", key.GetValue("UninstallString"));
             string link = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "AlteTro.lnk");
             Assert.True(File.Exists(link));
             File.Delete(link);
@@ -151,10 +154,8 @@ public class JobTests
         System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(dir, "AlteTro.exe")).WaitForExit();
         var config = Shared.Config("/dir.install=" + dir);
 
-        ICompletion completion = new CompletionWithStartApp();
-        completion.Initialize(config);
-        Assert.False(completion.IsActive);
-        GlobalParams.PostProcess.Add(completion.Work);
+        // CompletionWithStartApp.Work, which CompletePage hands to the post-processing
+        GlobalParams.PostProcess.Add(new StartInstallAppWork());
         GlobalParams.PostProcess.Run(config);
 
         for (int i = 0; i < 50 && !File.Exists(marker); i++)
@@ -193,7 +194,7 @@ public class JobTests
             GlobalParams.SetInstallReport(true);
             var put = server.Next();
             Assert.Equal("PUT", put.Method);
-            Assert.Equal(true, Value.Parse(put.Body).Obj["install"].Bool);
+            Assert.Equal("{\"install\":true}", put.Body);
         }
     }
 
@@ -214,6 +215,7 @@ public class JobTests
         var instance = new PipeAppInstance(name, "shutdown");
         Thread.Sleep(200);
         Assert.True(instance.IsRunning);
+        Thread.Sleep(200);                     // the app listens again
         instance.Stop();
         Assert.True(app.Wait(5000));
         Assert.False(instance.IsRunning);

@@ -8,6 +8,8 @@ using Xunit;
 [Collection("global state")]
 public class CoreRuleTests
 {
+    public CoreRuleTests() { Shared.Init(); }
+
     [Theory]
     [InlineData("120,-40", 120, -40)]
     [InlineData("12", null, null)]

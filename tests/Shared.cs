@@ -15,6 +15,9 @@ public static class Shared
         Utils.InitHttp();
     }
 
+    /// <summary>Runs the one-time start above.</summary>
+    public static void Init() { }
+
     /// <summary>The program's own config (AppConfig) with the given command line merged in.</summary>
     public static Configuration Config(params string[] args)
     {
