@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Pipes;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -161,6 +162,41 @@ public class JobTests
         for (int i = 0; i < 50 && !File.Exists(marker); i++)
             Thread.Sleep(100);
         Assert.Equal(dir, File.ReadAllText(marker).Trim());
+    }
+
+    [Fact]
+    public async Task Offers_NeededOnesKeptChoicesReportedAcceptedInstalledAtExit()
+    {
+        string installed = Shared.TempDir();
+        TestServer server = null;
+        server = new TestServer(req => req.Url.AbsolutePath == "/offers"
+            ? TestServer.Answer("{\"reportUrl\":\"" + server.Url + "offer-report\",\"offers\":[" +
+                "{\"id\":7,\"slug\":\"cleaner\",\"tags\":[\"pc\"],\"textUrl\":\"" + server.Url + "text\",\"fileUrl\":\"" + server.Url + "cleaner.exe\"}," +
+                "{\"id\":8,\"slug\":\"pdfstorm\",\"textUrl\":\"" + server.Url + "text\",\"fileUrl\":\"" + server.Url + "pdf.exe\",\"skipIfExists\":\"" + installed + "\"}]}")
+            : TestServer.Answer(new byte[] { 0x4d, 0x5a }));
+        using (server)
+        {
+            GlobalParams.DefineReport(server.Url + "report");
+            var config = Shared.Config();
+            var session = new InstallerOffers.Session(new Uri(server.Url + "offers"));
+            await session.Initialize(config);
+            Assert.Equal(1, session.Count);        // the second one is installed already
+
+            // Next() hands the offer to its view (WPF); the session's current offer is set as Next sets it
+            var offers = (Queue<Offer.Item>)typeof(InstallerOffers.Session).GetField("Offers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(session);
+            typeof(InstallerOffers.Session).GetField("Current", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(session, offers.Dequeue());
+            session.SetChoice(true);
+            Assert.Throws<ArgumentNullException>(() => session.SetChoice(false));
+            session.Finish();
+            GlobalParams.PostProcess.Run(config);
+
+            var received = server.Requests.ToArray();
+            var report = received.Last(r => r.Url.AbsolutePath == "/report");
+            Assert.Equal(7L, Value.Parse(report.Body).Obj["offer:accepted"].Array.Single().Int64);
+            Assert.Empty(Value.Parse(report.Body).Obj["offer:declined"].Array);
+            Assert.Contains(received, r => r.Url.AbsolutePath == "/cleaner.exe");
+            Assert.DoesNotContain(received, r => r.Url.AbsolutePath == "/pdf.exe");
+        }
     }
 
     [Fact]

@@ -43,7 +43,9 @@ namespace Utilities
         public void Append(string key, string value)
         {
             AppendKey(key);
-            Line.Append("=\"").Append(value).Append('"');
+            // backslashes before the closing quote are doubled, or Windows reads \" as a quote
+            int n = value.Length - value.TrimEnd('\\').Length;
+            Line.Append("=\"").Append(value).Append('\\', n).Append('"');
         }
 
         /// <summary>
