@@ -108,7 +108,7 @@ public class JobTests
             using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(Registry.Uninstall.Root + @"\AlteTro"))
                 Assert.Equal("\"" + Path.Combine(dir, "AlteTroUninstaller.exe") + "\"", key.GetValue("UninstallString"));
             string link = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "AlteTro.lnk");
-            Assert.True(File.Exists(link));
+            Assert.Contains(Path.Combine(dir, "AlteTro.exe"), Encoding.ASCII.GetString(File.ReadAllBytes(link)));
             File.Delete(link);
         }
     }
@@ -172,6 +172,7 @@ public class JobTests
         server = new TestServer(req => req.Url.AbsolutePath == "/offers"
             ? TestServer.Answer("{\"reportUrl\":\"" + server.Url + "offer-report\",\"offers\":[" +
                 "{\"id\":7,\"slug\":\"cleaner\",\"tags\":[\"pc\"],\"textUrl\":\"" + server.Url + "text\",\"fileUrl\":\"" + server.Url + "cleaner.exe\"}," +
+                "{\"id\":9,\"slug\":\"appsearch\",\"tags\":[\"pc\"],\"textUrl\":\"" + server.Url + "text\",\"fileUrl\":\"" + server.Url + "search.exe\"}," +
                 "{\"id\":8,\"slug\":\"pdfstorm\",\"textUrl\":\"" + server.Url + "text\",\"fileUrl\":\"" + server.Url + "pdf.exe\",\"skipIfExists\":\"" + installed + "\"}]}")
             : TestServer.Answer(new byte[] { 0x4d, 0x5a }));
         using (server)
@@ -180,13 +181,16 @@ public class JobTests
             var config = Shared.Config();
             var session = new InstallerOffers.Session(new Uri(server.Url + "offers"));
             await session.Initialize(config);
-            Assert.Equal(1, session.Count);        // the second one is installed already
+            Assert.Equal(2, session.Count);        // the last one is installed already
 
             // Next() hands the offer to its view (WPF); the session's current offer is set as Next sets it
             var offers = (Queue<Offer.Item>)typeof(InstallerOffers.Session).GetField("Offers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(session);
             typeof(InstallerOffers.Session).GetField("Current", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(session, offers.Dequeue());
             session.SetChoice(true);
             Assert.Throws<ArgumentNullException>(() => session.SetChoice(false));
+            // Next (not run here: its UserControl is WPF's) skips an offer sharing an accepted one's tag
+            var blocked = typeof(InstallerOffers.Session).GetMethod("CheckAcceptedTags", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True((bool)blocked.Invoke(session, new object[] { offers.Peek().Tags }));
             session.Finish();
             GlobalParams.PostProcess.Run(config);
 
@@ -195,7 +199,7 @@ public class JobTests
             Assert.Equal(7L, Value.Parse(report.Body).Obj["offer:accepted"].Array.Single().Int64);
             Assert.Empty(Value.Parse(report.Body).Obj["offer:declined"].Array);
             Assert.Contains(received, r => r.Url.AbsolutePath == "/cleaner.exe");
-            Assert.DoesNotContain(received, r => r.Url.AbsolutePath == "/pdf.exe");
+            Assert.DoesNotContain(received, r => r.Url.AbsolutePath == "/pdf.exe" || r.Url.AbsolutePath == "/search.exe");
         }
     }
 
