@@ -186,7 +186,10 @@ public class JobTests
             // Next() hands the offer to its view (WPF); the session's current offer is set as Next sets it
             var offers = (Queue<Offer.Item>)typeof(InstallerOffers.Session).GetField("Offers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(session);
             typeof(InstallerOffers.Session).GetField("Current", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(session, offers.Dequeue());
+            var accepted = new List<object>();
+            EventsNode.Subscribe("of-accept", accepted.Add);   // as InstallApp records it
             session.SetChoice(true);
+            Assert.Equal(new object[] { "cleaner" }, accepted);
             Assert.Throws<ArgumentNullException>(() => session.SetChoice(false));
             // Next (not run here: its UserControl is WPF's) skips an offer sharing an accepted one's tag
             var blocked = typeof(InstallerOffers.Session).GetMethod("CheckAcceptedTags", BindingFlags.NonPublic | BindingFlags.Instance);

@@ -98,6 +98,7 @@ namespace InstallerOffers
 							this.Current = item;
 							// Only offers whose control was actually built count as shown.
 							this.Shown.Add(item.ID);
+							Core.EventsNode.Send("of-shown", item.Slug);
 							return control;
 						}
 					}
@@ -116,6 +117,7 @@ namespace InstallerOffers
 			if (accepted)
 			{
 				this.Accepted.Add(this.Current.ID);
+				Core.EventsNode.Send("of-accept", this.Current.Slug);
 				if (this.Current.Tags != null)
 					this.AcceptedTags.AddRange(this.Current.Tags);
 				// Installation is only queued here; it runs later, with the other post-processing
