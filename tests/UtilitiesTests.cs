@@ -131,6 +131,14 @@ public class UtilitiesTests
             var two = Value.Parse("{\"a\":1,\"b\":[2]}").Obj;
             Assert.Equal(1L, two["a"].Int64);
             Assert.Equal(2L, two["b"].Array[0].Int64);
+
+            var minus = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            minus.NumberFormat.NegativeSign = "\u2212";   // a culture's own minus sign
+            CultureInfo.CurrentCulture = minus;
+            const string exact = "[-0.30000000000000004,-7,\"a\\u0001b\"]";
+            var parsed = Value.Parse(exact);
+            Assert.Equal(-7L, parsed.Array[1].Int64);
+            Assert.Equal(exact, parsed.ToString());
         }
         finally { CultureInfo.CurrentCulture = old; }
     }
@@ -224,6 +232,7 @@ public class UtilitiesTests
     {
         Assert.Equal("http://127.0.0.1/p?x=1&a=1&b=", new Uri("http://127.0.0.1/p?x=1").AddQuery("a", "1", "b").AbsoluteUri);
         Assert.Equal("http://127.0.0.1/p?a=1", new Uri("http://127.0.0.1/p").AddQuery("a", "1").AbsoluteUri);
+        Assert.Equal("http://127.0.0.1/p?q=a%26b%3Dc%23d", new Uri("http://127.0.0.1/p").AddQuery("q", "a&b=c#d").AbsoluteUri);
     }
 
     // --- TextManager ---

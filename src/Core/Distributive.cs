@@ -51,12 +51,13 @@ namespace Core
                      CreateNoWindow = true,
                      UseShellExecute = false				
                 };
-                var proc = Process.Start(info);
-
-		        proc.WaitForExit();
-                if (proc.ExitCode > 0)
+                using (var proc = Process.Start(info))
                 {
-                    throw new Utils.UnpackException("Distributive not found");
+                    proc.WaitForExit();
+                    if (proc.ExitCode != 0)
+                    {
+                        throw new Utils.UnpackException("Distributive not found");
+                    }
                 }
             }
             else

@@ -309,6 +309,10 @@ namespace Core
             {
                 // папки вообще может и не быть
             }
+            catch (IOException)
+            {
+                // a file in use stays; the uninstall goes on
+            }
         }
     }
 } // namespace Core

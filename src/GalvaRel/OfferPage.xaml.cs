@@ -13,6 +13,7 @@ namespace GalvaRel {
 		private readonly Configuration Config;
 		private readonly OfferSystem Sys;
 		private bool IsComplete;
+		private bool IsLoading = true;
 
 		internal OfferPage(Configuration config, OfferSystem system) {
 			Config = config;
@@ -67,8 +68,11 @@ namespace GalvaRel {
 
 		private async Task ShowNextOffer() {
 			UserControl nextPage = await Sys.Next();
+			IsLoading = false;
 			if (nextPage != null) {
-				content.Content = nextPage.Content;
+				object inner = nextPage.Content;
+				nextPage.Content = null;
+				content.Content = inner;
 			}
 			else {
 				Close();
@@ -76,6 +80,10 @@ namespace GalvaRel {
 		}
 
 		private async void MakeChoice(bool accept) {
+			if (IsLoading) {
+				return;
+			}
+			IsLoading = true;
 			Sys.AcceptCurrent(accept);
 			await ShowNextOffer();
 		}

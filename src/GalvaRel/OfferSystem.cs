@@ -152,7 +152,7 @@ namespace GalvaRel {
 		private void SaveAccepted(string file) {
 			try {
 				if (Accepted.Count > 0) {
-					Directory.CreateDirectory(Path.GetDirectoryName(file));
+					Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(file)));
 					File.WriteAllLines(file, Accepted.Select(item => item.ID.ToString()));
 				}
 			}

@@ -95,7 +95,7 @@ namespace InstallerCore {
 						RunInstallProcess();
 					}
 					catch {
-						Shutdown();
+						Shutdown(1);
 					}
 				}
 				else {

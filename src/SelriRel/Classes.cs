@@ -24,14 +24,18 @@ namespace SelriRel
 
 		public void Send(string data)
 		{
+			// Blocks the caller until the post completes; running on the thread pool keeps the
+			// await from resuming on the caller's context.
 			Task.Run(() => SendAsync(data)).Wait();
 		}
 
 		public async Task SendAsync(string data)
 		{
+			// With no shared client set, sending quietly does nothing.
 			if (Client == null)
 				return;
 			var content = new StringContent(data);
+			// The response is only disposed; its status is not checked.
 			using (var resp = await Client.PostAsync(Url, content))
 			{ }
 		}

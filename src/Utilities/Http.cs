@@ -19,8 +19,9 @@ namespace Utilities {
                 // true makes disposing the client also dispose the handler.
                 Client = new HttpClient(handler, true);
             }
-            // Runs on every call, even when Client already exists. The protocol setting applies to
-            // the whole process.
+            // Runs on every call, even when Client already exists: the new agent replaces the old.
+            // The protocol setting applies to the whole process.
+            Client.DefaultRequestHeaders.Remove("User-Agent");
             Client.DefaultRequestHeaders.Add("User-Agent", userAgent);
             System.Net.ServicePointManager.SecurityProtocol = protocol;
         }
@@ -173,10 +174,10 @@ namespace Utilities {
             }
             foreach (var package in pars) {
                 if (!string.IsNullOrEmpty(package.Key)) {
-                    query.Append(package.Key);
+                    query.Append(Uri.EscapeDataString(package.Key));
                     query.Append("=");
                     if (!string.IsNullOrEmpty(package.Value)) {
-                        query.Append(package.Value);
+                        query.Append(Uri.EscapeDataString(package.Value));
                     }
                     query.Append('&');
                 }

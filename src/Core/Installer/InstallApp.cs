@@ -89,7 +89,7 @@ namespace Core.Installer
                     Initialize?.Invoke( Config );
                     RunInstallProcess();
                 }
-                catch { Shutdown(); }
+                catch { Shutdown( 1 ); }
                 return;
             }
 

@@ -132,8 +132,8 @@ namespace Utilities.JSon.Details
         {
             try
             {
-                // Parsed with the current culture, unlike the double branch.
-                return int.Parse(str);
+                // Parsed with the invariant culture, like the double branch.
+                return int.Parse(str, CultureInfo.InvariantCulture);
             }
             catch (FormatException) { }
             catch (OverflowException) { }
@@ -315,14 +315,12 @@ namespace Utilities.JSon.Details
                 }
                 else if (longv != null)
                 {
-                    this.w.Write(longv.Value.ToString());
+                    this.w.Write(longv.Value.ToString(CultureInfo.InvariantCulture));
                 }
                 else if (doublev != null)
                 {
-                    // The "G" format uses the current culture, so a decimal comma is replaced with
-                    // '.' to produce valid JSON.
-                    var dstr = doublev.Value.ToString("G");
-                    dstr = dstr.Replace(',', '.');
+                    // "R" with the invariant culture gives a '.' decimal point and an ASCII minus.
+                    var dstr = doublev.Value.ToString("R", CultureInfo.InvariantCulture);
                     this.w.Write(dstr);
                 }
                 else if (boolv != null)
@@ -337,8 +335,8 @@ namespace Utilities.JSon.Details
             this.w.Write('\"');
             foreach (var ch in str)
             {
-                // Only characters from 0x08 to '\\' can have an escape; others are written as they
-                // are.
+                // Only characters from 0x08 to '\\' can have an escape; other control characters
+                // are written as \u00XX, the rest as they are.
                 if (ch >= (char)0x08 && ch <= '\\')
                 {
                     var ch2 = WriteEsc.ToEscape(ch);
@@ -349,7 +347,10 @@ namespace Utilities.JSon.Details
                         continue;
                     }
                 }
-                this.w.Write(ch);
+                if (ch < ' ')
+                    this.w.Write("\\u{0:x4}", (int)ch);
+                else
+                    this.w.Write(ch);
             }
             this.w.Write('\"');
         }

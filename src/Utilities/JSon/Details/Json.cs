@@ -128,7 +128,7 @@ namespace Utilities.JSon.Details
 						),
 			/*digit*/	NT.Range('0', '9'),					// 0-9
 			/*digit19*/	NT.Range('1', '9'),					// 1-9
-			/*minus*/	NT.Loop('-'),						// -
+			/*minus*/	NT.Alt('-', NT.Seq()),					// optional -
 			/*decim*/	NT.Seq((uint)TD.digit19, NT.Loop((uint)TD.digits)),
 			/*digits*/	NT.Seq((uint)TD.digit, NT.Loop((uint)TD.digits)),
 			/*num_integer*/	NT.Alt('0', (uint)TD.decim),
@@ -307,7 +307,7 @@ namespace Utilities.JSon.Details
 
 		int? ParseInt(string str)
 		{
-			try { return Int32.Parse(str); }
+			try { return Int32.Parse(str, CultureInfo.InvariantCulture); }
 			catch(System.FormatException) {}
 			catch(System.OverflowException) {}
 			return null;
@@ -471,13 +471,12 @@ namespace Utilities.JSon.Details
 				else if (v_ulong != null)
 					w.Write(v_ulong.Value.ToString());
 				else if (v_long != null)
-					w.Write(v_long.Value.ToString());
+					w.Write(v_long.Value.ToString(CultureInfo.InvariantCulture));
 				else if (v_double != null)
 				{
-					var str_val = v_double.Value.ToString("G");
-					// G formatting follows the current culture, so a decimal comma, as in 1,5, is
-					// turned into 1.5 for the JSON text.
-					str_val = str_val.Replace(',', '.');
+					// R with the invariant culture gives the JSON text a '.' decimal point, an ASCII
+					// minus and every digit needed to read the same value back.
+					var str_val = v_double.Value.ToString("R", CultureInfo.InvariantCulture);
 					w.Write(str_val);
 				}
 				else if (v_bool != null)
@@ -491,8 +490,8 @@ namespace Utilities.JSon.Details
 			foreach (var ch in str)
 			{
 				// Every character WriteEsc can escape lies in this range, so only these are looked
-				// up; a tab becomes a backslash and t, and all other characters are copied
-				// unchanged.
+				// up; a tab becomes a backslash and t, other control characters become \u00XX, and
+				// all other characters are copied unchanged.
 				if (ch >= '\b' && ch <= '\\')
 				{
 					char c = WriteEsc.ToEscape(ch);
@@ -503,7 +502,10 @@ namespace Utilities.JSon.Details
 						continue;
 					}
 				}
-				w.Write(ch);
+				if (ch < ' ')
+					w.Write("\\u{0:x4}", (int)ch);
+				else
+					w.Write(ch);
 			}
 			w.Write('\"');
 		}
