@@ -10,6 +10,7 @@ namespace InstallerOffers
 		private readonly Utilities.Configuration Config;
 		private readonly Session Session;
 		private bool IsComplete = false;
+		private bool IsLoading = true;
 
 		public OfferPage(Utilities.Configuration config, Uri uri): base()
 		{
@@ -77,6 +78,7 @@ namespace InstallerOffers
 		private async Task ShowNextOffer()
 		{
 			var control = await this.Session.Next();
+			this.IsLoading = false;
 			// A null control means the queue is exhausted, so the page closes itself.
 			if (control != null)
 				this.content.Content = control;
@@ -85,11 +87,14 @@ namespace InstallerOffers
 		}
 
 		/// <summary>
-		/// The choice is recorded before the next offer is fetched; Session.SetChoice throws if no
-		/// offer is current.
+		/// The choice is recorded before the next offer is fetched; clicks while an offer loads
+		/// are ignored, as Session.SetChoice throws if no offer is current.
 		/// </summary>
 		private async void SetChoice(bool accepted)
 		{
+			if (this.IsLoading)
+				return;
+			this.IsLoading = true;
 			this.Session.SetChoice(accepted);
 			await this.ShowNextOffer();
 		}
