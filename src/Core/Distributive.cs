@@ -2,10 +2,7 @@ using System;
 using System.Net.Http;
 using System.IO;
 using System.Diagnostics;
-using System.Net.NetworkInformation;
 using Utilities;
-using static Utilities.Registry;
-using Microsoft.Win32;
 
 namespace Core
 {

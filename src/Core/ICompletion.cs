@@ -1,9 +1,4 @@
-using System.Windows;
 using Utilities;
-using System.Net.Http;
-using static Utilities.Registry;
-using System.Windows.Threading;
-using Microsoft.Win32;
 
 namespace Core
 {    

@@ -1,5 +1,4 @@
 using Utilities;
-using System.Net.Http;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System;

@@ -1,5 +1,3 @@
-using CydeTor;
-
 using System;
 using System.Linq;
 using System.Reflection;

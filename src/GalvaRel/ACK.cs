@@ -1,6 +1,3 @@
-using Microsoft.Win32;
-using static Utilities.Registry;
-
 namespace GalvaRel
 {
     internal static class ACK

@@ -1,5 +1,3 @@
-using static Utilities.Registry;
-
 namespace InstallerCore
 {
     internal static class IAK
