@@ -17,7 +17,7 @@ namespace Core
         public static readonly System.Windows.DependencyProperty ImageSourceProperty = System.Windows.DependencyProperty.Register("ImageSource", typeof(ImageSource), typeof(NameHeader));
         public static readonly System.Windows.DependencyProperty DisplayNameProperty = System.Windows.DependencyProperty.Register("DisplayName", typeof(string), typeof(NameHeader));
         public static readonly System.Windows.DependencyProperty ThesisProperty = System.Windows.DependencyProperty.Register("Thesis", typeof(string), typeof(NameHeader));
-        public static readonly System.Windows.DependencyProperty ButtonsVisibilityProperty = System.Windows.DependencyProperty.Register("ButtonsVisibility", typeof(Visibility), typeof(NameHeader), new PropertyMetadata((object)Visibility.Visible));
+        public static readonly System.Windows.DependencyProperty ButtonsVisibilityProperty = System.Windows.DependencyProperty.Register("ButtonsVisibility", typeof(Visibility), typeof(NameHeader), new PropertyMetadata(Visibility.Visible));
         internal NameHeader userControl;
         internal WindowButtons buttons;
         internal TextBlock name;
@@ -34,7 +34,7 @@ namespace Core
             }
             set
             {
-                SetValue(NameHeader.ImageSourceProperty, (object)value);
+                SetValue(NameHeader.ImageSourceProperty, value);
             }
         }
 
@@ -46,7 +46,7 @@ namespace Core
             }
             set
             {
-                SetValue(NameHeader.DisplayNameProperty, (object)value);
+                SetValue(NameHeader.DisplayNameProperty, value);
             }
         }
 
@@ -58,7 +58,7 @@ namespace Core
             }
             set
             {
-                SetValue(NameHeader.ThesisProperty, (object)value);
+                SetValue(NameHeader.ThesisProperty, value);
             }
         }
 
@@ -70,7 +70,7 @@ namespace Core
             }
             set
             {
-                SetValue(NameHeader.ButtonsVisibilityProperty, (object)value);
+                SetValue(NameHeader.ButtonsVisibilityProperty, value);
             }
         }
 

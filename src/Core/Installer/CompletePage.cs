@@ -72,14 +72,14 @@ namespace Core.Installer
                 return;
             _contentLoaded = true;
             System.Uri resourceLocator = new System.Uri("/DriverHubInstaller;component/completepage.xaml", System.UriKind.Relative);
-            System.Windows.Application.LoadComponent((object)this, resourceLocator);
+            System.Windows.Application.LoadComponent(this, resourceLocator);
         }
 
         [DebuggerNonUserCode]
         [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
         internal System.Delegate _CreateDelegate(System.Type delegateType, string handler)
         {
-            return System.Delegate.CreateDelegate(delegateType, (object)this, handler);
+            return System.Delegate.CreateDelegate(delegateType, this, handler);
         }
 
         [DebuggerNonUserCode]
