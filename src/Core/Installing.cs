@@ -75,7 +75,7 @@ namespace Core
                     if (httpEx != null)
                     {
                         throw new WorkException(AppText.Text["err.download"],
-                                                $"{httpEx.Message}");
+                                                httpEx.Message);
                     }
                     else
                     {

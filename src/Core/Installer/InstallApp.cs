@@ -63,7 +63,7 @@ namespace Core.Installer
             }
 
             string[] supportedLang = (FindResource("supportedLangs") as Lang[])
-                                        .Select(new Func<Lang, string>(l => l.Code)).ToArray();
+                                        .Select(l => l.Code).ToArray();
             AppText.Init( "Installer.Texts.{0}.txt", supportedLang );
             AppText.SetLang( Config.Contains("lang") ? Config["lang"] : CultureInfo.CurrentUICulture.Name.Substring(0, 2) );
             Config["lang"] = AppText.CurrentLang;
@@ -116,31 +116,31 @@ namespace Core.Installer
                         
             Wnd.Show();
 
-            Wnd.Opened += new Action<AlbumPage>(
-                page => Statistics.Events.Record( "screen", new[]{ "name", page.StatsName ?? string.Empty } ) );
+            Wnd.Opened +=
+                page => Statistics.Events.Record( "screen", new[]{ "name", page.StatsName ?? string.Empty } );
 
-            AppText.LangChanged += new Action<string>(
-                newLang => Statistics.Events.Record( "lang changed", new[] { "to", newLang } ) );
+            AppText.LangChanged +=
+                newLang => Statistics.Events.Record( "lang changed", new[] { "to", newLang } );
 
             EventsNode.Subscribe( "of-shown",
-                new Action <object>(slug =>  Statistics.Events.Record("offer shown", new[]{"slug", slug.ToString()}) ));
+                slug =>  Statistics.Events.Record("offer shown", new[]{"slug", slug.ToString()}) );
 
             EventsNode.Subscribe( "of-accept",
-                new Action <object>(slug =>  Statistics.Events.Record("offer accept", new[]{"slug", slug.ToString()}) ));
+                slug =>  Statistics.Events.Record("offer accept", new[]{"slug", slug.ToString()}) );
 
-            EventsNode.Subscribe( "complete", new Action<object>( slug => 
-                Statistics.Events.Record("app inslalled") ));
+            EventsNode.Subscribe( "complete", slug => 
+                Statistics.Events.Record("app inslalled") );
 
-            EventsNode.Subscribe( "downloaded", new Action<object>( slug =>
-                Statistics.Events.Record("download distr") ));
+            EventsNode.Subscribe( "downloaded", slug =>
+                Statistics.Events.Record("download distr") );
 
-            EventsNode.Subscribe( "link", new Action <object>(name => Statistics.Events.Record("link", new[]{"name", name.ToString()}) ));
+            EventsNode.Subscribe( "link", name => Statistics.Events.Record("link", new[]{"name", name.ToString()}) );
 
-            EventsNode.Subscribe( "settings", new Action <object>(opt =>
+            EventsNode.Subscribe( "settings", opt =>
             {
                 if (opt is Url u)
                     Statistics.Events.Record( "settings", new[]{ u.Key, u.Value ? "on" : "off" } );
-            } ));
+            } );
 
             if ( Config.Contains("install") )
             {
@@ -158,7 +158,7 @@ namespace Core.Installer
             Utils.InitHttp();
             Statistics.LaunchEvent( Config, "mode", "silent" );
             var pr = new WorkProcess( Works );
-            pr.Finish += new Action( () =>
+            pr.Finish += () =>
             {
                 Dispatcher.Invoke( new Action (() =>
                 {
@@ -167,13 +167,13 @@ namespace Core.Installer
                         Utils.StartInstallApp( Config );
                     Shutdown();
                 }) );
-            } );
-            pr.Error += new Predicate<System.Exception>( ( e ) =>
+            };
+            pr.Error += e =>
             {
                 GlobalParams.SetInstallReport( Config.Mark("complete") );
                 Dispatcher.Invoke( new Action(() => Shutdown( 1 )) );
                 return true;
-            } );
+            };
             pr.Start( Config );
         }
 

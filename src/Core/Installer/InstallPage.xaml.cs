@@ -83,10 +83,10 @@ namespace Core.Installer
                 Statistics.LaunchEvent( Config );
 
             var pr = new WorkProcess( Works );
-            pr.Progress += new Action<double>( Process_Progress );
-            pr.Message += new Action<string>( Process_Message );
-            pr.Finish += new Action( Process_Finish );
-            pr.Error += new Predicate<Exception>( Process_Error );
+            pr.Progress += Process_Progress;
+            pr.Message += Process_Message;
+            pr.Finish += Process_Finish;
+            pr.Error += Process_Error;
             pr.Start( Config );
         }
 

@@ -38,7 +38,7 @@ namespace Core.Installer
 				{
                     BytesDownload = 0;
                     distr.ReadProgress = this;
-					distr.Installing += new Utils.UnpackingHandle( Distr_Installing );
+					distr.Installing += Distr_Installing;
                     distr.DownloadAsync().Wait();
                     EventsNode.Send("downloaded", "");
 					distr.Install( IgnorePackFiles );
@@ -48,7 +48,7 @@ namespace Core.Installer
                 catch (AggregateException ae)
                 {
                     if (ae.InnerException is HttpException err)
-                        throw new WorkException( AppText.Text["err.download"], $"{err.Message}" );
+                        throw new WorkException( AppText.Text["err.download"], err.Message );
                     throw new WorkException( AppText.Text["err.install"], ae.InnerException?.Message ?? ae.Message );
                 }
 				catch (Exception e)
