@@ -100,7 +100,7 @@ namespace Core
             MessageChanged?.Invoke(msg);
         }
     
-        #region inferfaces
+        #region interfaces
         public event Action<double> ProgressChanged;
         public event Action<string> MessageChanged;
         #endregion
@@ -234,10 +234,10 @@ namespace Core
                     {
                         config["reportUrl"] = reportUrl;
                     }
-                    string midevio = subkey.GetValue("ap") as string;
-                    if (!string.IsNullOrEmpty(midevio))
+                    string ap = subkey.GetValue("ap") as string;
+                    if (!string.IsNullOrEmpty(ap))
                     {
-                        config["ap"] = midevio;
+                        config["ap"] = ap;
                     }
                 }
 

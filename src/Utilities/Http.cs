@@ -172,12 +172,12 @@ namespace Utilities {
             if (!string.IsNullOrEmpty(oldQuery) && oldQuery.Last() != '&') {
                 query.Append('&');
             }
-            foreach (var package in pars) {
-                if (!string.IsNullOrEmpty(package.Key)) {
-                    query.Append(Uri.EscapeDataString(package.Key));
+            foreach (var pair in pars) {
+                if (!string.IsNullOrEmpty(pair.Key)) {
+                    query.Append(Uri.EscapeDataString(pair.Key));
                     query.Append("=");
-                    if (!string.IsNullOrEmpty(package.Value)) {
-                        query.Append(Uri.EscapeDataString(package.Value));
+                    if (!string.IsNullOrEmpty(pair.Value)) {
+                        query.Append(Uri.EscapeDataString(pair.Value));
                     }
                     query.Append('&');
                 }
@@ -199,11 +199,11 @@ namespace Utilities {
         public static Uri AddQuery(this Uri uri, params string[] query) {
             Dictionary<string, string> pars = new Dictionary<string, string>();
             string key = null;
-            foreach (var package in query) {
+            foreach (var item in query) {
                 if (key == null) {
-                    key = package;
+                    key = item;
                 } else {
-                    pars.Add(key, package);
+                    pars.Add(key, item);
                     key = null;
                 }
             }

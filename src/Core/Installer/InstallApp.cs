@@ -8,7 +8,7 @@ namespace Core.Installer
 
     using Utilities;
 
-    using Url = System.Collections.Generic.KeyValuePair<string, bool>;
+    using Setting = System.Collections.Generic.KeyValuePair<string, bool>;
 
     public class InstallApp : Application
     {
@@ -128,17 +128,17 @@ namespace Core.Installer
             EventsNode.Subscribe( "of-accept",
                 slug =>  Statistics.Events.Record("offer accept", new[]{"slug", slug.ToString()}) );
 
-            EventsNode.Subscribe( "complete", slug => 
+            EventsNode.Subscribe( "complete", arg => 
                 Statistics.Events.Record("app inslalled") );
 
-            EventsNode.Subscribe( "downloaded", slug =>
+            EventsNode.Subscribe( "downloaded", arg =>
                 Statistics.Events.Record("download distr") );
 
             EventsNode.Subscribe( "link", name => Statistics.Events.Record("link", new[]{"name", name.ToString()}) );
 
             EventsNode.Subscribe( "settings", opt =>
             {
-                if (opt is Url u)
+                if (opt is Setting u)
                     Statistics.Events.Record( "settings", new[]{ u.Key, u.Value ? "on" : "off" } );
             } );
 

@@ -20,7 +20,7 @@ namespace Core.Installer
                 string version = FileVersionInfo.GetVersionInfo( mainExe ).FileVersion;
                 config["version"] = version;
 
-                Uninstall unistall = new Uninstall
+                Uninstall uninstall = new Uninstall
                 {
                     Uninstaller = Path.Combine( config["dir.install"], prop.UninstallerFile ),
                     DisplayName = AppText.Text["display-name"],
@@ -31,7 +31,7 @@ namespace Core.Installer
                     HelpLink = config["urls.delete"],
                     Version = version
                 };
-                unistall.Write( config["name"] );
+                uninstall.Write( config["name"] );
 
                 try
                 {
