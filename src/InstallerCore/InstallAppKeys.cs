@@ -1,8 +1,8 @@
 namespace InstallerCore
 {
-    internal static class IAK
+    internal static class InstallAppKeys
     {
         public const string ShownEvent = "of-shown";
         public const string AcceptEvent = "of-accept";
-    } // InstallAppKeys
+    }
 }
