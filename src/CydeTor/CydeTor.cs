@@ -32,10 +32,7 @@ internal class Item {
 	}
 
 	public void Install() {
-		MethodInfo method = T.GetMethod("Install");
-		if (method != null) {
-			method.Invoke(Instance, null);
-		}
+		T.GetMethod("Install")?.Invoke(Instance, null);
 	}
 
 	public bool Check() {

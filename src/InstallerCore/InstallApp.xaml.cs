@@ -165,8 +165,7 @@ namespace InstallerCore {
 			if (Wnd != null) {
 				Album.Page page = Wnd.CurrentPage;
 				if (page != null) {
-					string name = page.StatsName == null ? "" : page.StatsName;
-					Statistics.Events.Record("close", new string[] { "from", name });
+					Statistics.Events.Record("close", new string[] { "from", page.StatsName ?? "" });
 				}
 			}
 			Statistics.Send();

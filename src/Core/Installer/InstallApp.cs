@@ -186,10 +186,7 @@ namespace Core.Installer
             {
                 var page = Wnd.CurrentPage;
                 if ( page != null )
-                {
-                 var name = page.StatsName == null ? "" : page.StatsName;
-                 Statistics.Events.Record( "close", new[]{ "from", name } );
-                } 
+                    Statistics.Events.Record( "close", new[]{ "from", page.StatsName ?? "" } );
             }
 
             Statistics.Send();

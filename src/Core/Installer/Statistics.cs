@@ -35,12 +35,9 @@ namespace Core.Installer
             List<KeyValuePair<string, string>> baggageParams = 
                 SCS.ParseBaggage( config.Get("baggage", string.Empty) );
             SCS.AppendParameters( baggageParams, parameters );
-            string version = Assembly.GetExecutingAssembly().GetName().Version.ToString(3);
-            SCS.Append( baggageParams, "version", version );
-            string ap = config.Get("ap", string.Empty);
-            SCS.Append( baggageParams, "ap", ap );
-            string initLang = config.Get("initlang", string.Empty);
-            SCS.Append( baggageParams, "lang", initLang );
+            SCS.Append( baggageParams, "version", Assembly.GetExecutingAssembly().GetName().Version.ToString(3) );
+            SCS.Append( baggageParams, "ap", config.Get("ap", string.Empty) );
+            SCS.Append( baggageParams, "lang", config.Get("initlang", string.Empty) );
 
             Events.Record( "launch", baggageParams );
 
