@@ -476,8 +476,7 @@ namespace Utilities.JSon.Details
 				{
 					// R with the invariant culture gives the JSON text a '.' decimal point, an ASCII
 					// minus and every digit needed to read the same value back.
-					var str_val = v_double.Value.ToString("R", CultureInfo.InvariantCulture);
-					w.Write(str_val);
+					w.Write(v_double.Value.ToString("R", CultureInfo.InvariantCulture));
 				}
 				else if (v_bool != null)
 					w.Write(v_bool.Value ? "true" : "false");
